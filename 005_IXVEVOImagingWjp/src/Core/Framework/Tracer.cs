@@ -69,40 +69,11 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
         }
 
         /// <summary>
-        /// Returns "Wow6432Node\" or "". Either a Version value under the Wow6432Node key or a
-        /// syswow64 notepad.exe on the system drive counts as 64-bit.
+        /// Returns "Wow6432Node\" or ""; the check is the support framework's own.
         /// </summary>
         internal static string Set64BitPath()
         {
-            RegistryKey localMachineHpSupport = null;
-            try
-            {
-                string _wow6432Path = "";
-                // final check to determine if this is 64bit OS
-                localMachineHpSupport = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\MellaDor\HPActiveSupport");
-                if ((localMachineHpSupport != null) && (localMachineHpSupport.GetValue("Version", null) != null))
-                {
-                    _wow6432Path = @"Wow6432Node\";
-                }
-                else if (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + @"Windows\syswow64\notepad.exe"))
-                {
-                    _wow6432Path = @"Wow6432Node\";
-                }
-
-                return _wow6432Path;
-            }
-            catch
-            {
-                // Any registry or file failure falls back to "", the path without the Wow6432Node
-                // segment.
-                return "";
-            }
-            finally
-            {
-                // The key is closed on every path, including both returns.
-                if (localMachineHpSupport != null)
-                    localMachineHpSupport.Close();
-            }
+            return SharedCommon.Set64BitPath();
         }
 
         #region Fields
