@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows.Markup;
 using ContactTechnicalSupport.Model;
-using IXVEVO.SupportFramework.Localization;
 using Microsoft.Win32;
 
 

@@ -1,5 +1,4 @@
 using System.Windows.Controls; 
-using IXVEVO.SupportFramework.Localization;
 
 namespace ContactTechnicalSupport.Controls
 {
