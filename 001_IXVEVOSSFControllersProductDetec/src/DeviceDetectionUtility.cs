@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DetectionInterop;
 using IXVEVO.SSF.Common;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace IXVEVO.SSF.Controllers.ProductDetection
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using IXVEVO.SSF.Common;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace IXVEVO.SSF.Controllers.ProductDetection
 {
@@ -34,6 +35,15 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
         protected override string GetKey()
         {
             return Param.GetKey();
+        }
+
+        protected override void StartDetection()
+        {
+            _deviceDetector = DeviceDetectionUtility.InstantiateDeviceDetection(Param);
+            _deviceDetector.DetectionProgress += DeviceDetectionProgress;
+            _deviceDetector.DetectionComplete += DeviceDetectionCompleted;
+            _deviceDetector.DetectionError += DeviceDetectionError;
+            _deviceDetector.Detect();
         }
 
         void DeviceDetectionCompleted(object results)

@@ -4,6 +4,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using DetectionInterop;
 using IXVEVO.SSF.Common;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace IXVEVO.SSF.Controllers.ProductDetection
 {
@@ -20,6 +21,15 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
         protected override string GetKey()
         {
             return Param.GetKey();
+        }
+
+        protected override void StartDetection()
+        {
+            _deviceDetector = DeviceDetectionUtility.InstantiateDeviceDetection(Param);
+            _deviceDetector.DetectionProgress += DeviceDetectionProgress;
+            _deviceDetector.DetectionComplete += DeviceDetectionCompleted;
+            _deviceDetector.DetectionError += DeviceDetectionError;
+            _deviceDetector.Detect();
         }
 
         /// <summary>
