@@ -17,6 +17,7 @@ namespace WebServer
             new Dictionary<string, Func<HttpListenerRequest, string, string>>(StringComparer.OrdinalIgnoreCase)
             {
                 { "/Solutions/ProductIdentification", ProductIdentification.Answer },
+                { "/SfdcProxy/SfdcCaseCreate", CaseProxy.Answer },
             };
 
         public static void Main(string[] args)
