@@ -77,6 +77,15 @@ namespace ContactTechnicalSupport.Controls
             }
         }
 
+        private void Search_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.ServiceCenterLocatorVM vm = this.DataContext as ViewModel.ServiceCenterLocatorVM;
+            if (vm != null)
+            {
+                vm.Search();
+            }
+        }
+
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ServiceCenter sc = lstServiceCenters.SelectedItem as ServiceCenter;

@@ -1,5 +1,7 @@
+using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using ContactTechnicalSupport.Controls;
+using ContactTechnicalSupport.Model;
 
 namespace ContactTechnicalSupport.ViewModel
 {
@@ -9,10 +11,22 @@ namespace ContactTechnicalSupport.ViewModel
         public WebBrowserWF ChatWebBrowser { get; private set; }
         public string CityOrZipCode { get; set; }
         public int Radius { get; set; }
+        public string Country { get { return SFDCClient.GetCCC(); } }
+        public ObservableCollection<ServiceCenter> ServiceCenters { get; } = new ObservableCollection<ServiceCenter>();
 
         public ServiceCenterLocatorVM()
         {
             ChatWebBrowser = CreateBrowser(null, "United States", "", "", "");
+        }
+
+        /// <summary>Fills ServiceCenters with the centres within Radius of CityOrZipCode, nearest first.</summary>
+        public void Search()
+        {
+            ServiceCenters.Clear();
+            foreach (ServiceCenter sc in new ServiceCenterClient().GetServiceCenters(CityOrZipCode, Radius))
+            {
+                ServiceCenters.Add(sc);
+            }
         }
 
         /// <summary>Replaces the map page shown over the placement target with the one for these values.</summary>
