@@ -18,6 +18,7 @@ namespace WebServer
             {
                 { "/Solutions/ProductIdentification", ProductIdentification.Answer },
                 { "/SfdcProxy/SfdcCaseCreate", CaseProxy.Answer },
+                { "/ServiceCenterLocator/Search", ServiceCenters.Answer },
             };
 
         public static void Main(string[] args)
