@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -107,6 +108,7 @@ namespace Tests
                 { UseShellExecute = false, RedirectStandardOutput = true });
             _server.StandardOutput.ReadLine();
             SetOption("TestMode-SFDCProxy", url + "SfdcProxy/SfdcCaseCreate");
+            SetOption("TestMode-ServiceCenters", url + "ServiceCenterLocator/Search");
         }
 
         // A proxy of the test's own: keeps each posted body and answers it after the delay.
@@ -301,6 +303,18 @@ namespace Tests
                     running.Kill();
                 }
             }
+        }
+
+        [Fact]
+        public void C4_ServiceCenterSearch_GivesCentresInRadiusNearestFirst()
+        {
+            UseStandIn();
+            ServiceCenterClient client = new ServiceCenterClient();
+            var near = client.GetServiceCenters("Mountain View", 20);
+            Assert.Equal(new[] { "Mountain View", "Sunnyvale", "Palo Alto", "San Jose" }, near.Select(c => c.city));
+            Assert.Equal(4.7, near[1].distance);
+            Assert.Equal(2, client.GetServiceCenters("94041", 5).Count);
+            Assert.Empty(client.GetServiceCenters("Atlantis", 50));
         }
     }
 }
