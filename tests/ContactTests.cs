@@ -30,8 +30,8 @@ namespace Tests
         public ContactTests()
         {
             Directory.CreateDirectory(_dir);
-            // The debug log is process-wide: keep it off, in a folder of this test.
-            DebugLog.Init(Hpsf, _dir, "debug.log", false);
+            // The debug log is process-wide: keep it off, in a folder no test deletes.
+            DebugLog.Init(Hpsf, Path.GetTempPath(), "debug.log", false);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Hpsf))
             {
                 key.SetValue("TestMode", "1");

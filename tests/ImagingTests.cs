@@ -30,6 +30,10 @@ namespace Tests.Imaging
         {
             savedSettings = File.Exists(SettingsFile) ? File.ReadAllBytes(SettingsFile) : null;
             savedOlder = File.Exists(OlderFile) ? File.ReadAllBytes(OlderFile) : null;
+            // Other parts' tests point the process-wide debug log elsewhere: point it back at the
+            // tracing file, as Tracer's static constructor does.
+            IXVEVO.SupportFramework.Common.Utilities.DebugLog.Init(@"Software\MellaDor\HPSATest",
+                Path.GetDirectoryName(TraceFile), Path.GetFileName(TraceFile), false);
         }
 
         public void Dispose()

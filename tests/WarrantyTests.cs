@@ -34,6 +34,8 @@ public class WarrantyTests : IDisposable
     {
         Common.AppInstance = null;
         Registry.LocalMachine.DeleteSubKeyTree(CheckerPath, false);
+        // The debug log is process-wide: turn it off and out of the folder deleted here.
+        DebugLog.Init(CheckerPath, Path.GetTempPath(), "debug.log", false);
         Directory.Delete(_app, true);
         RemoveRootHosts();
     }
