@@ -4,7 +4,6 @@
 // device's ModelNumber), else by product name (its ModelName); otherwise IdMethod UNIDENTIFIED.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web.Script.Serialization;
@@ -16,8 +15,7 @@ namespace WebServer
         public static string Answer(HttpListenerRequest request, string body)
         {
             var json = new JavaScriptSerializer();
-            var catalogue = json.Deserialize<List<Dictionary<string, object>>>(
-                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "products.json")));
+            var catalogue = Program.ReadData("products.json");
             var posted = json.Deserialize<PidsPostParams>(body);
             return json.Serialize(posted.pk.Select(device => Identify(catalogue, device)).ToList());
         }

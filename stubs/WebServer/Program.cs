@@ -21,6 +21,13 @@ namespace WebServer
                 { "/ServiceCenterLocator/Search", ServiceCenters.Answer },
             };
 
+        /// <summary>Reads a JSON data file shipped beside the program.</summary>
+        internal static List<Dictionary<string, object>> ReadData(string fileName)
+        {
+            return new System.Web.Script.Serialization.JavaScriptSerializer().Deserialize<List<Dictionary<string, object>>>(
+                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName)));
+        }
+
         public static void Main(string[] args)
         {
             var listener = new HttpListener();

@@ -5,7 +5,6 @@
 // that place, nearest first, each with its distance; an address it cannot place gets [].
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Web.Script.Serialization;
@@ -17,8 +16,7 @@ namespace WebServer
         public static string Answer(HttpListenerRequest request, string body)
         {
             var json = new JavaScriptSerializer();
-            var centres = json.Deserialize<List<Dictionary<string, object>>>(
-                File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "servicecenters.json")));
+            var centres = Program.ReadData("servicecenters.json");
             var posted = json.Deserialize<Dictionary<string, object>>(body);
             string address = Convert.ToString(posted["Address"]).Trim();
             var place = centres.FirstOrDefault(c => string.Equals((string)c["city"], address, StringComparison.OrdinalIgnoreCase)

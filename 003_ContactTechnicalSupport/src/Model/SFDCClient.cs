@@ -107,6 +107,11 @@ namespace ContactTechnicalSupport.Model
 
         private string GetSFDCProxyURL()
         {
+            return GetTestModeURL("TestMode-SFDCProxy", "https://caseproxy.example/SfdcProxy/SfdcCaseCreate");
+        }
+
+        internal static string GetTestModeURL(string valueName, string fixedUrl)
+        {
             // The registry override applies only in test mode and only when it holds a well-formed
             // absolute URI; otherwise the fixed endpoint is used.
             if (SupportAssistantCommon.IsTestMode)
@@ -114,14 +119,14 @@ namespace ContactTechnicalSupport.Model
                 RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption");
                 if (optionKey != null) 
                 {
-                    string url = (string)optionKey.GetValue("TestMode-SFDCProxy");
+                    string url = (string)optionKey.GetValue(valueName);
                     if (Uri.IsWellFormedUriString(url, UriKind.Absolute))
                     {
                         return url;
                     }
                 }
             }
-            return "https://caseproxy.example/SfdcProxy/SfdcCaseCreate";
+            return fixedUrl;
         }
 
         /// <summary>

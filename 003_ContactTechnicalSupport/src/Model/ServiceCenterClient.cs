@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using Microsoft.Win32;
 using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
 
@@ -24,7 +23,7 @@ namespace ContactTechnicalSupport.Model
             parameters.Language = SupportAssistantCommon.UILanguage;
             try
             {
-                HttpWebRequest request = WebRequest.Create(GetServiceCentersURL()) as HttpWebRequest;
+                HttpWebRequest request = WebRequest.Create(SFDCClient.GetTestModeURL("TestMode-ServiceCenters", "https://caseproxy.example/ServiceCenterLocator/Search")) as HttpWebRequest;
                 request.Proxy = HttpWebRequest.DefaultWebProxy;
                 request.ContentType = "application/json; charset=utf-8";
                 request.Method = "POST";
@@ -45,25 +44,6 @@ namespace ContactTechnicalSupport.Model
                 { DebugLog.LogDebugMessage("[ServiceCenterClient] [GetServiceCenters] Exception: " + e.Message); }
                 return new List<ServiceCenter>();
             }
-        }
-
-        private string GetServiceCentersURL()
-        {
-            // As GetSFDCProxyURL: the registry override applies only in test mode and only when it
-            // holds a well-formed absolute URI.
-            if (SupportAssistantCommon.IsTestMode)
-            {
-                RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption");
-                if (optionKey != null)
-                {
-                    string url = (string)optionKey.GetValue("TestMode-ServiceCenters");
-                    if (Uri.IsWellFormedUriString(url, UriKind.Absolute))
-                    {
-                        return url;
-                    }
-                }
-            }
-            return "https://caseproxy.example/ServiceCenterLocator/Search";
         }
     }
 }
