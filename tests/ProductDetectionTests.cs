@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Web.Script.Serialization;
 using IXVEVO.SSF.Common;
@@ -154,6 +155,44 @@ public class ProductDetectionTests : IDisposable
 
             Assert.Contains(answers, a => (int)a["Progress"] == 50 && Models(a) == "SP100A");
             Assert.Equal("SP100A,SAME1,NL1,UK7,Q200X", Models(answers.Last()));
+        }
+    }
+
+    [Fact]
+    public void IdentifyAsDetected_PassesOverADeviceTheServiceFailedFor()
+    {
+        // A service that answers null (failed) for the first posted device and a product for each other one.
+        var pids = new HttpListener();
+        pids.Prefixes.Add("http://127.0.0.1:" + PidsPort + "/");
+        pids.Start();
+        new Thread(() =>
+        {
+            try
+            {
+                while (true)
+                {
+                    HttpListenerContext context = pids.GetContext();
+                    var posted = Json.Deserialize<Dictionary<string, object>>(new StreamReader(context.Request.InputStream).ReadToEnd());
+                    byte[] answer = Encoding.UTF8.GetBytes(Json.Serialize(((ArrayList)posted["pk"]).Cast<Dictionary<string, object>>().Select((d, i) => i == 0 ? null :
+                        new Dictionary<string, object> { { "IdMethod", "PRODUCT_NUMBER" }, { "ProductName", d["ModelName"] }, { "ProductNumber", d["ModelNumber"] } })));
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (HttpListenerException)
+            {
+            }
+        }) { IsBackground = true }.Start();
+        try
+        {
+            var answers = Poll("Identification?" + UsbAndSnmp + "&Lc=en&Cc=us&IdentifyAsDetected=true");
+
+            Assert.All(answers, a => Assert.Null(a["Error"]));
+            Assert.Contains(answers, a => (int)a["Progress"] == 50 && Models(a) == "UK7");
+        }
+        finally
+        {
+            pids.Close();
         }
     }
 

@@ -111,11 +111,12 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
                     if (identifiableDevices.Any())
                     {
                         List<IdentificationResult> newlyIdentifiedDevices = CallProductIdentification(identifiableDevices);
-                        // Only results with a real identification method, product name and number
-                        // are kept, so unmatched devices are asked about again on later progress
-                        // calls.
+                        // Only results with an identification, a real identification method, product
+                        // name and number are kept, so unmatched or failed devices are asked about again
+                        // on later progress calls.
                         _identifiedDevices.AddRange(
-                            newlyIdentifiedDevices.Where(x => x.ProductIdentification.IdMethod != IdentificationMethod.UNIDENTIFIED && 
+                            newlyIdentifiedDevices.Where(x => x.ProductIdentification != null &&
+                                                          x.ProductIdentification.IdMethod != IdentificationMethod.UNIDENTIFIED && 
                                                           !string.IsNullOrEmpty(x.ProductIdentification.ProductName) && 
                                                           !string.IsNullOrEmpty(x.ProductIdentification.ProductNumber)));
                     }

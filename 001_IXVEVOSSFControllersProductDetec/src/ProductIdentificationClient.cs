@@ -30,16 +30,21 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
             streamWriter.Write(argumentJson);
             streamWriter.Close();           
 
-            dataStream = req.GetResponse().GetResponseStream();
-            if (dataStream == null)
+            string responseFromServer;
+            // Closing the response closes its stream and hands the connection back to the pool.
+            using (WebResponse response = req.GetResponse())
             {
-                // A null stream yields null rather than an empty list, and callers must allow for
-                // it.
-                return null;
-            }
+                dataStream = response.GetResponseStream();
+                if (dataStream == null)
+                {
+                    // A null stream yields null rather than an empty list, and callers must allow for
+                    // it.
+                    return null;
+                }
 
-            var reader = new StreamReader(dataStream);
-            string responseFromServer = reader.ReadToEnd();
+                var reader = new StreamReader(dataStream);
+                responseFromServer = reader.ReadToEnd();
+            }
 
             // Products are matched to the sent devices by position, so the service must answer one
             // entry per device in the same order; a shorter reply throws IndexOutOfRangeException.
