@@ -94,12 +94,15 @@ namespace Tests.Imaging
         }
 
         [Fact]
-        public void F1_BadPropertyKeepsTheItemsBeforeIt()
+        public void F1_BadPropertyKeepsTheItemsBeforeIt_AndTheFileIsNotRewritten()
         {
             WriteSettings(SettingsFile, Property(unique + "A", ItemType, "1"), Property(unique + "Bad", null, "2"), Property(unique + "C", ItemType, "3"));
             ConfigurationHelper.Instance.UpdateConfigurationItems();
             Assert.Equal("1", StringItem(unique + "A"));
             Assert.Null(StringItem(unique + "C"));
+
+            Assert.Throws<ConfigurationException>(() => ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString(unique + "D", null) { StringValue = "4" }));
+            Assert.Contains(unique + "C", File.ReadAllText(SettingsFile));
         }
 
         [Fact]
@@ -181,11 +184,18 @@ namespace Tests.Imaging
             Assert.Equal(expected, StringItem("AlertSubscriptionTask.ConcurrentSubscriptions"));
         }
 
-        static FileStream Source(string text)
+        static FileStream Source(string text, bool shortReads = false)
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, text);
-            return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
+            return shortReads ? new ShortReadStream(path) : new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
+        }
+
+        /// <summary>A file that hands out at most 100 bytes a read, as a pipe or a network share may.</summary>
+        class ShortReadStream : FileStream
+        {
+            public ShortReadStream(string path) : base(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose) { }
+            public override int Read(byte[] array, int offset, int count) { return base.Read(array, offset, Math.Min(count, 100)); }
         }
 
         // F3: add, list, read, exists, full name, delete, cleanup.
@@ -196,7 +206,7 @@ namespace Tests.Imaging
             try
             {
                 using (FileStream s = Source("one")) Assert.True(vault.AddFile("one.txt", s, unique));
-                using (FileStream s = Source(new string('x', 2500))) Assert.True(vault.AddFile("two.txt", s, unique));
+                using (FileStream s = Source(new string('x', 2500), true)) Assert.True(vault.AddFile("two.txt", s, unique));
                 List<string> names = new List<string>(vault.ListFiles(unique));
                 names.Sort();
                 Assert.Equal(new[] { "one.txt", "two.txt" }, names);
@@ -286,7 +296,7 @@ namespace Tests.Imaging
             Assert.Equal(Path.Combine(install, "views"), DirectoryFinder.GetStaticViewDirectory());
             string dynamicBase = Path.GetDirectoryName(SettingsFile);
             Assert.Equal(Path.Combine(dynamicBase, "plugins"), DirectoryFinder.GetDynamicPluginDirectory());
-            Assert.Equal(Path.Combine(dynamicBase, "plugins"), DirectoryFinder.GetDynamicViewDirectory());
+            Assert.Equal(Path.Combine(dynamicBase, "views"), DirectoryFinder.GetDynamicViewDirectory());
             Assert.Equal(Path.Combine(dynamicBase, "tracing"), DirectoryFinder.GetTracingDirectory());
             Assert.True(Directory.Exists(DirectoryFinder.GetCommonApplicationDirectory()));
 
@@ -371,7 +381,7 @@ namespace Tests.Imaging
             Assert.Equal(digest, new FVFile("scan.txt", "Example", file.MD5String).MD5);
 
             System.Net.IPAddress address = IPV4AddressResolver.GetLocalIPv4Address();
-            Assert.True(address == null || address.AddressFamily == AddressFamily.InterNetwork);
+            Assert.True(address == null || (address.AddressFamily == AddressFamily.InterNetwork && !System.Net.IPAddress.IsLoopback(address)));
         }
     }
 }

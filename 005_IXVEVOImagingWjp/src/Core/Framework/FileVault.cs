@@ -212,8 +212,8 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
         {
             // Copy in the bytes of the file
             byte[] data = new byte[fileChunk];
-            // Reads happen in fileChunk pieces. A 2500-byte input is read as 1024, 1024 and 452
-            // bytes, and the short read ends the loop.
+            // Reads happen in pieces of up to fileChunk bytes; a read may return fewer before the
+            // end, so only a read of 0 bytes ends the loop.
             int bytesRead = 0;
 
             do
@@ -222,7 +222,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
 
                 // write that data to stream
                 outFile.Write(data, 0, bytesRead);
-            } while (bytesRead == fileChunk);
+            } while (bytesRead > 0);
         }
 
         private Boolean CheckFile(FVInfo fvInfo)

@@ -38,9 +38,10 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                         {
                             foreach (UnicastIPAddressInformation unicastIPAddressInfo in props.UnicastAddresses)
                             {
-                                // InterNetwork means IPv4. IPv6 entries on the same interface are
-                                // passed over.
-                                if (unicastIPAddressInfo.Address.AddressFamily == AddressFamily.InterNetwork)
+                                // InterNetwork means IPv4. IPv6 entries on the same interface, and
+                                // loopback addresses, are passed over.
+                                if (unicastIPAddressInfo.Address.AddressFamily == AddressFamily.InterNetwork &&
+                                    !IPAddress.IsLoopback(unicastIPAddressInfo.Address))
                                 {
                                     return unicastIPAddressInfo.Address;
                                 }

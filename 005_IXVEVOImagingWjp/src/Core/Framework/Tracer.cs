@@ -44,6 +44,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
             if (hkLocalMachineKey != null)
             {
                 string logLevelName = (string)hkLocalMachineKey.GetValue("LogLevel");
+                hkLocalMachineKey.Close();
                 if (!string.IsNullOrEmpty(logLevelName))
                 {
                     // The name is parsed case-sensitively. A value that is not a Level name throws

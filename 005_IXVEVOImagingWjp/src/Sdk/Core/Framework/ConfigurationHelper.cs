@@ -69,8 +69,8 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         }
 
         /// <summary>
-        /// Set to true after any load attempt, even a failed parse, so a broken file is not read
-        /// again on every call.
+        /// Set to true after a load attempt that did not fail to parse the file; a broken file is
+        /// read again on the next call.
         /// </summary>
         private bool _isLoaded;
 
@@ -275,9 +275,11 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                 }
                 catch (Exception e)
                 {
-                    // A parse error keeps the items read so far and still marks the helper loaded.
+                    // A parse error keeps the items read so far but leaves the helper unloaded, so
+                    // the file is read again on the next call and no save rewrites it from the
+                    // partial table.
                     _tracer.Warning("Load() - Error parsing configuration file - ignoring rest of file", e);
-                    _isLoaded = true;
+                    _isLoaded = false;
                 }
             }
 
@@ -478,7 +480,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             if (!_isLoaded)
                 Load();
 
-            // Load always sets _isLoaded, so this throw is not reached through the code shown.
+            // Reached when the file could not be parsed, so the partial table is not written over it.
             if (!_isLoaded)
             {
                 _tracer.Warning("SetConfigurationItem() - Unable to set the ConfigurationItem '{0}' in {1} because one or more types from the xml file could not be loaded.", item.Name, _filename);

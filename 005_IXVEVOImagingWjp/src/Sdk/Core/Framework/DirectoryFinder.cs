@@ -318,9 +318,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
 		/// <returns>The view directory appended by the path</returns>
 		public static string GetDynamicViewDirectory(  string append  )
 		{
-			// Returns the plugins folder, not views; VIEWS_DIRECTORY_PATH is only used by the
-			// static view path.
-			return GetApplicationDataDirectory( PLUGINS_DIRECTORY_PATH, append );
+			return GetApplicationDataDirectory( VIEWS_DIRECTORY_PATH, append );
 		}
 
 		/// <summary>
