@@ -50,8 +50,11 @@ namespace HPWarrantyChecker.Models
 
                     foreach (string subkeyName in Common.DevicesRegKey.GetSubKeyNames())
                     {
-                        RegistryKey tmpKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true);
-                        string fullsnKey = MergeFullSn(tmpKey, subkeyName);
+                        string fullsnKey;
+                        using (RegistryKey tmpKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true))
+                        {
+                            fullsnKey = MergeFullSn(tmpKey, subkeyName);
+                        }
                         if (!String.IsNullOrEmpty(fullsnKey))
                         {
                             // Once a full-length key's values have been copied into its
@@ -311,12 +314,14 @@ namespace HPWarrantyChecker.Models
                 ProcessStartInfo procInfo = new ProcessStartInfo(exeFile);
                 procInfo.Arguments = "/regserver";
                 if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Registering with command: " + procInfo.FileName + " " + procInfo.Arguments, DebugLog.IndentType.None);
-                Process proc = Process.Start(procInfo);
-                proc.WaitForExit();
-                // The extra half-second wait after exit gives the registration time to take effect
-                // before the class is created.
-                System.Threading.Thread.Sleep(500);
-                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Done. Exit code: " + proc.ExitCode.ToString(), DebugLog.IndentType.None);
+                using (Process proc = Process.Start(procInfo))
+                {
+                    proc.WaitForExit();
+                    // The extra half-second wait after exit gives the registration time to take effect
+                    // before the class is created.
+                    System.Threading.Thread.Sleep(500);
+                    if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Done. Exit code: " + proc.ExitCode.ToString(), DebugLog.IndentType.None);
+                }
             }
             catch (Exception ex)
             {
@@ -363,10 +368,12 @@ namespace HPWarrantyChecker.Models
             procInfo.CreateNoWindow = true;
             procInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-            Process proc = Process.Start(procInfo);
-            proc.WaitForExit();
-            System.Threading.Thread.Sleep(500);
-            if (DebugLog.IsDebug) DebugLog.LogDebugMessage("addFireWallProc allow=" + allow.ToString() + ": Done. Exit code: " + proc.ExitCode.ToString(), DebugLog.IndentType.None);
+            using (Process proc = Process.Start(procInfo))
+            {
+                proc.WaitForExit();
+                System.Threading.Thread.Sleep(500);
+                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("addFireWallProc allow=" + allow.ToString() + ": Done. Exit code: " + proc.ExitCode.ToString(), DebugLog.IndentType.None);
+            }
         }
 
         /// <summary>
@@ -510,7 +517,10 @@ namespace HPWarrantyChecker.Models
                                     printer = null;
                                 }
                             }
-                            catch { }
+                            catch (Exception ex)
+                            {
+                                if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Error adding detected device " + serialNumber + ": " + ex.Message, DebugLog.IndentType.None); }
+                            }
                         }
                     }
                     if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("End of validation loop", DebugLog.IndentType.Outdent); }
