@@ -15,7 +15,7 @@ namespace ContactTechnicalSupport.Controls
             InitializeComponent();
 
             this.Loaded += new RoutedEventHandler(OutsideWorkingHours_Loaded);
-            Application.Current.MainWindow.StateChanged += MainWindow_StateChanged;
+            this.Unloaded += new RoutedEventHandler(OutsideWorkingHours_Unloaded);
         }
 
         void MainWindow_StateChanged(object sender, EventArgs e)
@@ -34,7 +34,14 @@ namespace ContactTechnicalSupport.Controls
 
         private void OutsideWorkingHours_Loaded(object sender, RoutedEventArgs e)
         {
+            // The main window's restore is followed only while the control is shown.
+            Application.Current.MainWindow.StateChanged += MainWindow_StateChanged;
             Keyboard.Focus(this.CloseButton);
+        }
+
+        private void OutsideWorkingHours_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Application.Current.MainWindow.StateChanged -= MainWindow_StateChanged;
         }
     }
 }

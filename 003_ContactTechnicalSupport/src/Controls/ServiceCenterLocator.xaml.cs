@@ -12,6 +12,7 @@ using System.Windows.Interop;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
+using System.Globalization;
 
 using System.Web.Script.Serialization;
 using System.Web;
@@ -91,8 +92,8 @@ namespace ContactTechnicalSupport.Controls
             ServiceCenter sc = lstServiceCenters.SelectedItem as ServiceCenter;
             if(sc != null)
             {
-                string lat = sc.latitude.ToString();
-                string lng = sc.longitude.ToString();
+                string lat = sc.latitude.ToString(CultureInfo.InvariantCulture);
+                string lng = sc.longitude.ToString(CultureInfo.InvariantCulture);
 
                 ViewModel.ServiceCenterLocatorVM vm = this.DataContext as ViewModel.ServiceCenterLocatorVM;
                 if (vm != null)
@@ -121,13 +122,13 @@ namespace ContactTechnicalSupport.Controls
                 StringBuilder param = new StringBuilder();
                 foreach (ServiceCenter sc in searchResult)
                 {
-                    param.Append("|" + sc.latitude.ToString() + "_" + sc.longitude.ToString() + "_" + System.Net.WebUtility.HtmlEncode(sc.phone) + "_" + System.Net.WebUtility.HtmlEncode(sc.street1));
+                    param.Append("|" + sc.latitude.ToString(CultureInfo.InvariantCulture) + "_" + sc.longitude.ToString(CultureInfo.InvariantCulture) + "_" + System.Net.WebUtility.HtmlEncode(sc.phone) + "_" + System.Net.WebUtility.HtmlEncode(sc.street1));
                 }
                 
                 ViewModel.ServiceCenterLocatorVM vm = this.DataContext as ViewModel.ServiceCenterLocatorVM;
                 if (vm != null)
                 {
-                    vm.WebBrowserNavigate(this._webBrowserPlacementTarget, txtCountry.Text, searchResult[0].latitude.ToString(), searchResult[0].longitude.ToString(), param.ToString().Substring(1));
+                    vm.WebBrowserNavigate(this._webBrowserPlacementTarget, txtCountry.Text, searchResult[0].latitude.ToString(CultureInfo.InvariantCulture), searchResult[0].longitude.ToString(CultureInfo.InvariantCulture), param.ToString().Substring(1));
                 }
             }
         }
@@ -239,10 +240,9 @@ namespace ContactTechnicalSupport.Controls
                 if (this._iStepLoading > 2 && _firstTag && !_noticeIfCaseAssigned)
                 {
                     _firstTag = false;
-
-                    this._WBReadyCallback();
                 }
 
+                // Each completed navigation reports ready once; the map page is shown by it.
                 this._WBReadyCallback();
             }
         }
@@ -266,13 +266,24 @@ namespace ContactTechnicalSupport.Controls
         /// <param name="placementTarget">WPF FrameworkElement to be assigned as the placementTarget for show()</param>
         public void AddToWPFControl(FrameworkElement placementTarget)
         {
+            // A repeated call (the control loads again) moves the handlers instead of adding more.
+            if (_owner != null)
+            {
+                _owner.LocationChanged -= Owner_LocationChanged;
+                _placementTarget.SizeChanged -= PlacementTarget_SizeChanged;
+            }
+
             _placementTarget = placementTarget;
 
             _owner = Window.GetWindow(placementTarget); // owner must be a Window
 
-            _owner.LocationChanged += (object d, EventArgs e) => OnSizeLocationChanged();
-            _placementTarget.SizeChanged += (object d, System.Windows.SizeChangedEventArgs e) => OnSizeLocationChanged();
+            _owner.LocationChanged += Owner_LocationChanged;
+            _placementTarget.SizeChanged += PlacementTarget_SizeChanged;
         }
+
+        void Owner_LocationChanged(object d, EventArgs e) { OnSizeLocationChanged(); }
+
+        void PlacementTarget_SizeChanged(object d, System.Windows.SizeChangedEventArgs e) { OnSizeLocationChanged(); }
 
         /// <summary>
         /// This method positions the invisible popup and makes it visible.  
@@ -329,7 +340,10 @@ namespace ContactTechnicalSupport.Controls
             size = compositionTarget.TransformToDevice.Transform(size);
             Win32.POINT wpfClientSize = new Win32.POINT(size);
 
-            _form.Region = System.Drawing.Region.FromHrgn(CreateRoundRectRgn(0, 0, wpfClientSize.X, wpfClientSize.Y, 4, 4));
+            IntPtr region = CreateRoundRectRgn(0, 0, wpfClientSize.X, wpfClientSize.Y, 4, 4);
+            _form.Region = System.Drawing.Region.FromHrgn(region);
+            // FromHrgn copies the region, so the native one is deleted here.
+            DeleteObject(region);
 
             if (_bidirectionalLanguage)
             {
@@ -350,6 +364,9 @@ namespace ContactTechnicalSupport.Controls
     int nWidthEllipse,  // width of ellipse
     int nHeightEllipse  // height of ellipse
 );
+
+        [DllImport("Gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern bool DeleteObject(IntPtr hObject);
     }
 
 }

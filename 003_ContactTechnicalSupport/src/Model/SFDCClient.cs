@@ -116,13 +116,15 @@ namespace ContactTechnicalSupport.Model
             // absolute URI; otherwise the fixed endpoint is used.
             if (SupportAssistantCommon.IsTestMode)
             {
-                RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption");
-                if (optionKey != null) 
+                using (RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption"))
                 {
-                    string url = (string)optionKey.GetValue(valueName);
-                    if (Uri.IsWellFormedUriString(url, UriKind.Absolute))
+                    if (optionKey != null)
                     {
-                        return url;
+                        string url = (string)optionKey.GetValue(valueName);
+                        if (Uri.IsWellFormedUriString(url, UriKind.Absolute))
+                        {
+                            return url;
+                        }
                     }
                 }
             }
@@ -138,12 +140,15 @@ namespace ContactTechnicalSupport.Model
             int timeout = 60000;
             try
             {
-                RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption");
-                if (optionKey == null)
+                string temp;
+                using (RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption"))
                 {
-                    return timeout;
+                    if (optionKey == null)
+                    {
+                        return timeout;
+                    }
+                    temp = (string)optionKey.GetValue("TimeOut", "");
                 }
-                string temp = (string)optionKey.GetValue("TimeOut", "");
                 // The regex admits digits only, so negative values are refused; a digit string too
                 // large for Int32 throws and is swallowed, keeping the default.
                 if (!string.IsNullOrEmpty(temp) && Regex.IsMatch(temp, @"^[0-9]+$"))
@@ -179,11 +184,12 @@ namespace ContactTechnicalSupport.Model
             {
                 HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
 
-                Stream postStream = request.EndGetRequestStream(asynchronousResult);
-                string postData = PrepareParameters();
-                byte[] byteArray = Encoding.UTF8.GetBytes(postData);
-                postStream.Write(byteArray, 0, byteArray.Length);
-                postStream.Close();
+                using (Stream postStream = request.EndGetRequestStream(asynchronousResult))
+                {
+                    string postData = PrepareParameters();
+                    byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+                    postStream.Write(byteArray, 0, byteArray.Length);
+                }
                 // Response wait starts only after the body is written, with its own fresh timeout.
                 ThreadPool.RegisterWaitForSingleObject(request.BeginGetResponse(new AsyncCallback(GetResponseCallback), request).AsyncWaitHandle, new WaitOrTimerCallback(ResponseTimeoutCallback), request, GetResponseTimeout(), true);
             }
@@ -199,15 +205,15 @@ namespace ContactTechnicalSupport.Model
             try
             {
                 HttpWebRequest request = (HttpWebRequest)asynchronousResult.AsyncState;
-                HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult);
-                Stream streamResponse = response.GetResponseStream();
-                // A reply that deserializes to null makes the debug line below throw, which is
-                // caught and still sets the event.
-                _CFCase = JsonHelper.JsonDeserialize<CareforceCase>(streamResponse);
-                if (DebugLog.IsDebug )
-                { DebugLog.LogDebugMessage("[SFDCClient] [GetResponseCallback] Case number: " + _CFCase.CaseNumber); }
-                streamResponse.Close();
-                response.Close();
+                using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asynchronousResult))
+                using (Stream streamResponse = response.GetResponseStream())
+                {
+                    // A reply that deserializes to null makes the debug line below throw, which is
+                    // caught and still sets the event.
+                    _CFCase = JsonHelper.JsonDeserialize<CareforceCase>(streamResponse);
+                    if (DebugLog.IsDebug )
+                    { DebugLog.LogDebugMessage("[SFDCClient] [GetResponseCallback] Case number: " + _CFCase.CaseNumber); }
+                }
                 _allDone.Set();
             }
             catch (Exception e)
@@ -284,13 +290,16 @@ namespace ContactTechnicalSupport.Model
             {
                 optionStr = "";
             }
-            if (Registry.LocalMachine.OpenSubKey(@"Software\" + optionStr + @"MellaDor\HPActiveSupport\HPSF") != null)
+            using (RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey(@"Software\" + optionStr + @"MellaDor\HPActiveSupport\HPSF"))
             {
-                object cc = Registry.LocalMachine.OpenSubKey(@"Software\" + optionStr + @"MellaDor\HPActiveSupport\HPSF").GetValue("Country");
-
-                if (cc != null && !string.IsNullOrEmpty(cc.ToString()) && cc.ToString().Length == 2 && Regex.IsMatch(cc.ToString(), "^[A-Za-z]+$"))
+                if (hpsfKey != null)
                 {
-                    return cc.ToString();
+                    object cc = hpsfKey.GetValue("Country");
+
+                    if (cc != null && !string.IsNullOrEmpty(cc.ToString()) && cc.ToString().Length == 2 && Regex.IsMatch(cc.ToString(), "^[A-Za-z]+$"))
+                    {
+                        return cc.ToString();
+                    }
                 }
             }
             return "";

@@ -94,17 +94,19 @@ namespace ContactTechnicalSupport.Model
             {
                 try
                 {
-                    RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF");
-                    if (optionKey != null)
+                    using (RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF"))
                     {
-                        string cc = (string)optionKey.GetValue("Country", "");
-                        if (!string.IsNullOrEmpty(cc) && cc.Length == 2 && Regex.IsMatch(cc, @"^[A-Za-z]+$"))
+                        if (optionKey != null)
                         {
-                            bool US_CA = cc == "US" || cc == "CA";
-                            bool isCallMe_CallHP = _ctsType == CTSTypes.CallMe || _ctsType == CTSTypes.CallHP;
-                            if (US_CA && isCallMe_CallHP)
+                            string cc = (string)optionKey.GetValue("Country", "");
+                            if (!string.IsNullOrEmpty(cc) && cc.Length == 2 && Regex.IsMatch(cc, @"^[A-Za-z]+$"))
                             {
-                                return "(iii) iii-iiii";
+                                bool US_CA = cc == "US" || cc == "CA";
+                                bool isCallMe_CallHP = _ctsType == CTSTypes.CallMe || _ctsType == CTSTypes.CallHP;
+                                if (US_CA && isCallMe_CallHP)
+                                {
+                                    return "(iii) iii-iiii";
+                                }
                             }
                         }
                     }
@@ -131,10 +133,12 @@ namespace ContactTechnicalSupport.Model
             {
                 return;
             }
-            Process proc = new Process();
-            proc.StartInfo.FileName = Path.Combine(SupportAssistantCommon.MainAppPath, "HPSF.exe");
-            proc.StartInfo.Arguments = @"/L GetAssistCTS /Device:" + RegistrationInfo.Instance.SelectDeviceSN;
-            proc.Start();
+            using (Process proc = new Process())
+            {
+                proc.StartInfo.FileName = Path.Combine(SupportAssistantCommon.MainAppPath, "HPSF.exe");
+                proc.StartInfo.Arguments = @"/L GetAssistCTS /Device:" + RegistrationInfo.Instance.SelectDeviceSN;
+                proc.Start();
+            }
         }
 
         /// <summary>
