@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 export DEVICE_DETECTION_LIST="${DEVICE_DETECTION_LIST:-$PWD/start/devices.txt}"
 mono stubs/WebServer/bin/Release/net48/WebServer.exe http://localhost:8089/ &
 web=$!
-mono 001_IXVEVOSSFControllersProductDetec/bin/Release/net48/IXVEVO.SSF.Controllers.ProductDetection.exe &
+mono IXVEVO.SSF.Controllers.ProductDetection/bin/Release/net48/IXVEVO.SSF.Controllers.ProductDetection.exe &
 ssf=$!
 trap 'kill $web $ssf 2>/dev/null' EXIT
 trap 'exit 130' INT TERM
