@@ -79,7 +79,7 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
                 {
                     DebugLog.LogDebugMessage("Error in Identification/ProductDetection complete. PIDS call failed");
                 }
-                SetResults(100, DateTime.UtcNow, DeviceResultsToDetectIdentifyResults(devices, "Product Identification Service call failed or service not available."));                
+                SetResults(100, DateTime.UtcNow, DeviceResultsToIdentificationResults(devices, "Product Identification Service call failed or service not available."));                
                 return;
             }            
 
@@ -105,7 +105,7 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
                     // identified; the filter below still drops repeats.
                     if (devices.Count > _identifiedDevices.Count)
                     {
-                        identifiableDevices.AddRange(devices.Where(ShouldBeScanned));                        
+                        identifiableDevices.AddRange(devices.Where(ShouldBeIdentified));                        
                     }
 
                     if (identifiableDevices.Any())
@@ -139,7 +139,7 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
                 // Without incremental identification, progress lists identifiable devices with no
                 // product data.
                 SetResults(progressPercent, DateTime.UtcNow, 
-                    DeviceResultsToDetectIdentifyResults(devices.Where(ShouldBeScanned)));
+                    DeviceResultsToIdentificationResults(devices.Where(ShouldBeIdentified)));
             }
 
             if (DebugLog.IsDebug)
@@ -157,17 +157,14 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
             SetResults(100, DateTime.UtcNow, new Exception(ErrorCodes.DeviceDetectionErrorCode + errorCode));
         }
 
-        private List<IdentificationResult> DeviceResultsToDetectIdentifyResults(
+        private List<IdentificationResult> DeviceResultsToIdentificationResults(
             IEnumerable<DeviceResult> results, 
             string errorMessage = "")
         {
-            return results.Select(deviceResult =>
-            {
-                return DeviceResultToDetectIdentifyResult(deviceResult, errorMessage);
-            }).ToList();
+            return results.Select(deviceResult => DeviceResultToIdentificationResult(deviceResult, errorMessage)).ToList();
         }
 
-        private IdentificationResult DeviceResultToDetectIdentifyResult(
+        private IdentificationResult DeviceResultToIdentificationResult(
             DeviceResult result, 
             string errorMessage = "")
         {
@@ -197,7 +194,7 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
         /// Skips unidentifiable devices and ones already identified, matched on address, serial,
         /// model number and name.
         /// </summary>
-        private bool ShouldBeScanned(DeviceResult deviceResult)
+        private bool ShouldBeIdentified(DeviceResult deviceResult)
         {
             if (!deviceResult.IsIdentifiable())
             {
