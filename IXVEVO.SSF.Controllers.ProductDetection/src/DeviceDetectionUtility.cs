@@ -13,7 +13,7 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
         /// </summary>
         public static DeviceDetection InstantiateDeviceDetection(ProductDetectionParams detectionParams )
         {
-            var result = new DeviceDetectionClass
+            return new DeviceDetectionClass
             {
                 USB = detectionParams.USB,
                 SystemBios = detectionParams.SystemBios,
@@ -24,7 +24,6 @@ namespace IXVEVO.SSF.Controllers.ProductDetection
                 WSD = detectionParams.WSD,
                 MaximumTimeOut = detectionParams.MaximumTimeOut
             };
-            return result;
         }
 
         public static List<DeviceResult> GetDevicesFromCom(object results)
