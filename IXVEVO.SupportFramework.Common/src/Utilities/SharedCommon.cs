@@ -15,19 +15,19 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             RegistryKey localMachineHpSupport = null;
             try
             {
-                string _wow6432Path = "";
+                string wow6432Path = "";
                 // final check to determine if this is 64bit OS
                 localMachineHpSupport = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\MellaDor\HPActiveSupport");
                 if ((localMachineHpSupport != null) && (localMachineHpSupport.GetValue("Version", null) != null))
                 {
-                    _wow6432Path = @"Wow6432Node\";
+                    wow6432Path = @"Wow6432Node\";
                 }
                 else if (File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + @"Windows\syswow64\notepad.exe"))
                 {
-                    _wow6432Path = @"Wow6432Node\";
+                    wow6432Path = @"Wow6432Node\";
                 }
 
-                return _wow6432Path;
+                return wow6432Path;
             }
             catch
             {
