@@ -140,20 +140,20 @@ namespace ContactTechnicalSupport.Model
             int timeout = 60000;
             try
             {
-                string temp;
+                string timeoutSeconds;
                 using (RegistryKey optionKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\ContactOption"))
                 {
                     if (optionKey == null)
                     {
                         return timeout;
                     }
-                    temp = (string)optionKey.GetValue("TimeOut", "");
+                    timeoutSeconds = (string)optionKey.GetValue("TimeOut", "");
                 }
                 // The regex admits digits only, so negative values are refused; a digit string too
                 // large for Int32 throws and is swallowed, keeping the default.
-                if (!string.IsNullOrEmpty(temp) && Regex.IsMatch(temp, @"^[0-9]+$"))
+                if (!string.IsNullOrEmpty(timeoutSeconds) && Regex.IsMatch(timeoutSeconds, @"^[0-9]+$"))
                 {
-                    timeout = Convert.ToInt32(temp) * 1000;
+                    timeout = Convert.ToInt32(timeoutSeconds) * 1000;
                 }
             }
             catch (Exception)
@@ -280,17 +280,17 @@ namespace ContactTechnicalSupport.Model
         /// </summary>
         public static string GetCCC()
         {
-            string optionStr = string.Empty;
+            string wow6432Path;
             // A 64-bit process reads the 32-bit registry view through Wow6432Node.
             if (IntPtr.Size == 8)
             {
-                optionStr = @"Wow6432Node\";
+                wow6432Path = @"Wow6432Node\";
             }
             else
             {
-                optionStr = "";
+                wow6432Path = "";
             }
-            using (RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey(@"Software\" + optionStr + @"MellaDor\HPActiveSupport\HPSF"))
+            using (RegistryKey hpsfKey = Registry.LocalMachine.OpenSubKey(@"Software\" + wow6432Path + @"MellaDor\HPActiveSupport\HPSF"))
             {
                 if (hpsfKey != null)
                 {
@@ -307,59 +307,59 @@ namespace ContactTechnicalSupport.Model
 
         private string PrepareParameters()
         {
-            SFDCProxyParameters sFDCProxyParameters = new SFDCProxyParameters();
-            sFDCProxyParameters.incomingChannel = _incomingChannels;
+            SFDCProxyParameters parameters = new SFDCProxyParameters();
+            parameters.incomingChannel = _incomingChannels;
             // Personal fields are URL-encoded only for the "careforce" destination
             // (case-insensitive); other destinations get raw text.
             if (!string.IsNullOrEmpty(_destination) && _destination.ToLowerInvariant().Equals("careforce"))
             {
-                sFDCProxyParameters.firstName = HttpUtility.UrlEncode(RegistrationInfo.Instance.FirstName);
-                sFDCProxyParameters.lastName = HttpUtility.UrlEncode(RegistrationInfo.Instance.LastName);
-                sFDCProxyParameters.email = HttpUtility.UrlEncode(RegistrationInfo.Instance.Email);
-                sFDCProxyParameters.description = HttpUtility.UrlEncode(RegistrationInfo.Instance.ProblemDescription);
+                parameters.firstName = HttpUtility.UrlEncode(RegistrationInfo.Instance.FirstName);
+                parameters.lastName = HttpUtility.UrlEncode(RegistrationInfo.Instance.LastName);
+                parameters.email = HttpUtility.UrlEncode(RegistrationInfo.Instance.Email);
+                parameters.description = HttpUtility.UrlEncode(RegistrationInfo.Instance.ProblemDescription);
                 // Phone is sent only for CallMe or CallHP and only when filled in.
                 if ((UIFeature.PhoneRequirement == PhoneRequirements.Mandatory || UIFeature.PhoneRequirement == PhoneRequirements.Optional) && !string.IsNullOrEmpty(RegistrationInfo.Instance.Phone))
                 {
-                    sFDCProxyParameters.phone = HttpUtility.UrlEncode(RegistrationInfo.Instance.Phone);
+                    parameters.phone = HttpUtility.UrlEncode(RegistrationInfo.Instance.Phone);
                 }
             }
             else
             {
-                sFDCProxyParameters.firstName = RegistrationInfo.Instance.FirstName;
-                sFDCProxyParameters.lastName = RegistrationInfo.Instance.LastName;
-                sFDCProxyParameters.email = RegistrationInfo.Instance.Email;
-                sFDCProxyParameters.description = RegistrationInfo.Instance.ProblemDescription;
+                parameters.firstName = RegistrationInfo.Instance.FirstName;
+                parameters.lastName = RegistrationInfo.Instance.LastName;
+                parameters.email = RegistrationInfo.Instance.Email;
+                parameters.description = RegistrationInfo.Instance.ProblemDescription;
                 if ((UIFeature.PhoneRequirement == PhoneRequirements.Mandatory || UIFeature.PhoneRequirement == PhoneRequirements.Optional) && !string.IsNullOrEmpty(RegistrationInfo.Instance.Phone))
                 {
-                    sFDCProxyParameters.phone = RegistrationInfo.Instance.Phone;
+                    parameters.phone = RegistrationInfo.Instance.Phone;
                 }
             }
-            sFDCProxyParameters.pl = Product.GetProductLine();
-            sFDCProxyParameters.product = Product.GetProductNumber();
-            sFDCProxyParameters.serialNumber = Product.GetSerialNumber();
+            parameters.pl = Product.GetProductLine();
+            parameters.product = Product.GetProductNumber();
+            parameters.serialNumber = Product.GetSerialNumber();
             // With no device selected, the generic state is used instead of the per-device
             // summary.
-            sFDCProxyParameters.state = string.IsNullOrEmpty(RegistrationInfo.Instance.SelectDeviceSN) ? new PCStateData().State : SFDCClient.GetDeviceStateDataForCTS(sFDCProxyParameters.serialNumber);
-            sFDCProxyParameters.country = GetCCC();
-            string text = SupportAssistantCommon.UILanguage;
-            if (!string.IsNullOrEmpty(text) && text.Length >= 2)
+            parameters.state = string.IsNullOrEmpty(RegistrationInfo.Instance.SelectDeviceSN) ? new PCStateData().State : GetDeviceStateDataForCTS(parameters.serialNumber);
+            parameters.country = GetCCC();
+            string uiLanguage = SupportAssistantCommon.UILanguage;
+            if (!string.IsNullOrEmpty(uiLanguage) && uiLanguage.Length >= 2)
             {
                 // Language is the two-letter prefix, except "nb-NO" which maps to "no"; shorter or
                 // empty values leave it unset.
-                sFDCProxyParameters.language = ((!(text == "nb-NO")) ? text.Substring(0, 2) : "no");
+                parameters.language = uiLanguage == "nb-NO" ? "no" : uiLanguage.Substring(0, 2);
             }
             if (UIFeature.CTSType == CTSTypes.CallMe)
             {
-                sFDCProxyParameters.CallBack = "1";
+                parameters.CallBack = "1";
             }
             else
             {
-                sFDCProxyParameters.CallBack = "0";
+                parameters.CallBack = "0";
             }
             // UTC timestamp with a literal Z, e.g. "2015-03-01T09:05:00Z".
-            sFDCProxyParameters.utcDateTimetoCallTZ = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
-            sFDCProxyParameters.destination = _destination;
-            return JsonHelper.JsonSerializer(sFDCProxyParameters);
+            parameters.utcDateTimetoCallTZ = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            parameters.destination = _destination;
+            return JsonHelper.JsonSerializer(parameters);
         }
 
         [DataContract]
