@@ -43,7 +43,7 @@ namespace ContactTechnicalSupport.Controls
             ViewModel.ServiceCenterLocatorVM vm = this.DataContext as ViewModel.ServiceCenterLocatorVM;
             if (vm != null)
             {
-                vm.ChatWebBrowser.AddToWPFControl(this._webBrowserPlacementTarget);;
+                vm.ChatWebBrowser.AddToWPFControl(this._webBrowserPlacementTarget);
             }
         }
 
@@ -142,7 +142,7 @@ namespace ContactTechnicalSupport.Controls
         FrameworkElement _placementTarget;
         Form _form;
         System.Windows.Forms.WebBrowser _wb;
-        WebBrowserReadyCallback _WBReadyCallback;
+        WebBrowserReadyCallback _readyCallback;
         bool _noticeIfCaseAssigned = false;
 
         private int _iStepLoading = 0;
@@ -156,7 +156,7 @@ namespace ContactTechnicalSupport.Controls
                 this.AddToWPFControl(placeHolder);
             }
 
-            _WBReadyCallback = callBack;
+            _readyCallback = callBack;
 
             _bidirectionalLanguage = IXVEVO.SupportFramework.Common.AppProperties.SupportAssistantCommon.IsBidirectionalLanguage;
 
@@ -188,8 +188,8 @@ namespace ContactTechnicalSupport.Controls
 
             string html = "";
             
-            string lat1 = string.IsNullOrEmpty(lat) ? "37.37028" : lat;
-            string lng1 = string.IsNullOrEmpty(lng) ? "-122.04056" : lng;
+            string latitude = string.IsNullOrEmpty(lat) ? "37.37028" : lat;
+            string longitude = string.IsNullOrEmpty(lng) ? "-122.04056" : lng;
 
             using (Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("ContactTechnicalSupport.Controls.GoogleMap.html"))
             using (StreamReader reader = new StreamReader(stream))
@@ -199,8 +199,8 @@ namespace ContactTechnicalSupport.Controls
 
             if (!string.IsNullOrEmpty(html))
             {
-                html = html.Replace("[latValue]", lat1);
-                html = html.Replace("[lngValue]", lng1);
+                html = html.Replace("[latValue]", latitude);
+                html = html.Replace("[lngValue]", longitude);
                 html = html.Replace("[country]", country);
 
                 if(!string.IsNullOrEmpty(param))
@@ -243,7 +243,7 @@ namespace ContactTechnicalSupport.Controls
                 }
 
                 // Each completed navigation reports ready once; the map page is shown by it.
-                this._WBReadyCallback();
+                this._readyCallback();
             }
         }
         #endregion
@@ -256,7 +256,7 @@ namespace ContactTechnicalSupport.Controls
             {
                 _firstTag = false;
 
-                this._WBReadyCallback();
+                this._readyCallback();
             }
         }
 
