@@ -223,9 +223,9 @@ public class WarrantyTests : IDisposable
         _enumerator.GetAttachedProductsListFromCache();
 
         AttachedDevice noProduct = (AttachedDevice)devices["AB12345678"];
-        Assert.False(noProduct.IsEligbleForOffers());
+        Assert.False(noProduct.IsEligibleForOffers());
         Assert.Equal(2, noProduct.IneligibilityCode);
-        Assert.True(((AttachedDevice)devices["CD12345678"]).IsEligbleForOffers());
+        Assert.True(((AttachedDevice)devices["CD12345678"]).IsEligibleForOffers());
         Assert.Equal(new[] { "1,2", "1,2" }, _metrics.ErrorInfo.Select(e => string.Join(",", e.Value.Split(',').OrderBy(c => c))));
     }
 }

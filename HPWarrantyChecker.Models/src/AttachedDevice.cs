@@ -53,7 +53,7 @@ namespace HPWarrantyChecker.Models
         }
 
         /// <summary>Offers need the 10-character serial number (code 1) and a product number (code 2).</summary>
-        public bool IsEligbleForOffers()
+        public bool IsEligibleForOffers()
         {
             if (SerialNumber.Length != 10)
             {

@@ -78,7 +78,7 @@ namespace HPWarrantyChecker.Models
                       if (!attachedDevices.Contains(subkeyName))
                       {
                           AttachedDevice attachedDevice = new AttachedDevice(ref subSubKey);
-                          if (!attachedDevice.IsEligbleForOffers())
+                          if (!attachedDevice.IsEligibleForOffers())
                           {
                               if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Product not eligible for offers. Reason: " + attachedDevice.IneligibilityReason, DebugLog.IndentType.None); }
                               if (Common.AppInstance != null && Common.AppInstance.MetricsObj != null && !attachedDevice.IsIneligibilityCodePosted)
@@ -506,7 +506,7 @@ namespace HPWarrantyChecker.Models
                                     printer = null;
                                     continue;
                                 }
-                                else if (printer.IsEligbleForOffers())
+                                else if (printer.IsEligibleForOffers())
                                 {
                                     if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Adding following eligible printer to the list: " + printer.ToString(), DebugLog.IndentType.None); }
                                     attachedDevices.Add(printer, printer.SerialNumber, null, null);

@@ -72,7 +72,7 @@ namespace WarrantyExample
         {
             Console.WriteLine(title);
             foreach (AttachedDevice device in devices)
-                Console.WriteLine("  " + device + (device.IsEligbleForOffers() ? "" : "  ineligible: " + device.IneligibilityReason));
+                Console.WriteLine("  " + device + (device.IsEligibleForOffers() ? "" : "  ineligible: " + device.IneligibilityReason));
         }
     }
 }
