@@ -39,7 +39,7 @@ namespace HPWarrantyChecker.Models
           Collection attachedDevices = new Collection();
           try
           {
-                string ipCipListToPostOrig = String.Empty;
+                string ipCipListToPost = String.Empty;
               
               if (Common.WarrantyCheckerRegKey != null && Common.DevicesRegKey != null)
               {
@@ -51,9 +51,9 @@ namespace HPWarrantyChecker.Models
                     foreach (string subkeyName in Common.DevicesRegKey.GetSubKeyNames())
                     {
                         string fullsnKey;
-                        using (RegistryKey tmpKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true))
+                        using (RegistryKey deviceKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true))
                         {
-                            fullsnKey = MergeFullSn(tmpKey, subkeyName);
+                            fullsnKey = MergeFullSn(deviceKey, subkeyName);
                         }
                         if (!String.IsNullOrEmpty(fullsnKey))
                         {
@@ -72,12 +72,12 @@ namespace HPWarrantyChecker.Models
                     // Get the Registry Keys from the collection.
                     foreach (string subkeyName in Common.DevicesRegKey.GetSubKeyNames())
                   {                     
-                      RegistryKey subSubKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true);
+                      RegistryKey deviceKey = Common.DevicesRegKey.OpenSubKey(subkeyName, true);
 
                       // If WARRANTYCHECKER_Update is not complete then keys have already been changed in registry but they are still reporting from memory, so don't add them again
                       if (!attachedDevices.Contains(subkeyName))
                       {
-                          AttachedDevice attachedDevice = new AttachedDevice(ref subSubKey);
+                          AttachedDevice attachedDevice = new AttachedDevice(ref deviceKey);
                           if (!attachedDevice.IsEligibleForOffers())
                           {
                               if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Product not eligible for offers. Reason: " + attachedDevice.IneligibilityReason, DebugLog.IndentType.None); }
@@ -85,11 +85,11 @@ namespace HPWarrantyChecker.Models
                               {
                                   // Codes are joined comma-separated, so codes 3 and 7 give "3,7".
                                   // A device whose code was already marked as posted is left out.
-                                  if (ipCipListToPostOrig != String.Empty)
+                                  if (ipCipListToPost != String.Empty)
                                   {
-                                      ipCipListToPostOrig += ",";
+                                      ipCipListToPost += ",";
                                   }
-                                  ipCipListToPostOrig += attachedDevice.IneligibilityCode.ToString();
+                                  ipCipListToPost += attachedDevice.IneligibilityCode.ToString();
                                   // The posted flag is set only when CIPSet is true; otherwise the
                                   // code is reported again on the next cache read.
                                   if (Common.AppInstance.MetricsObj.CIPSet)
@@ -108,10 +108,10 @@ namespace HPWarrantyChecker.Models
 
                 // This sends a single error report for all ineligible devices, reached only when
                 // at least one code was collected above.
-                if (ipCipListToPostOrig != String.Empty)
+                if (ipCipListToPost != String.Empty)
                 {
                     // Send IPCIP data to SOM to backup the failure.
-                    Common.AppInstance.MetricsObj.AddErrorInfo(1, ipCipListToPostOrig);
+                    Common.AppInstance.MetricsObj.AddErrorInfo(1, ipCipListToPost);
                 }
             }
           catch (Exception ex)
@@ -264,9 +264,9 @@ namespace HPWarrantyChecker.Models
         /// <summary>
             /// This is used when the Warranty Checker is instantiated using the COM interface (the default is to use the CSharp DLL). 
             /// </summary>
-            private object InstantiateBasicDetection(string AppPath)
+            private object InstantiateBasicDetection(string appPath)
         {
-            string exeFile = AppPath + "\\HPDeviceDetection3.exe";
+            string exeFile = appPath + "\\HPDeviceDetection3.exe";
             try
             {
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Disabling and enabling firewall", DebugLog.IndentType.None); }
@@ -284,14 +284,14 @@ namespace HPWarrantyChecker.Models
             }
 
             // If the detection dll cannot be instantiated then register the EXE file. Remember that the CSharp DLL implementation was replaced with the EXE as it was causing intermittent resource contention issues
-            object oTemp = null;
+            object detection = null;
             if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Registering HPDeviceDetection3.exe from app path", DebugLog.IndentType.None); }
             // The EXE is registered on every call, before creation is attempted. If creation still
             // fails, null is returned and the scan is skipped.
-            RegisterEXE(AppPath + "\\" + "HPDeviceDetection3.exe");
+            RegisterEXE(appPath + "\\" + "HPDeviceDetection3.exe");
             try
             {
-                oTemp = DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, null, null, null, true, false);
+                detection = DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, null, null, null, true, false);
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Successfully registered dll and instantiated DeviceDetection", DebugLog.IndentType.None); }
             }
             catch (Exception ex)
@@ -300,7 +300,7 @@ namespace HPWarrantyChecker.Models
 
             }
 
-            return oTemp;
+            return detection;
         }
 
         /// <summary>
@@ -380,20 +380,20 @@ namespace HPWarrantyChecker.Models
         /// An empty string is returned instead of null, whether the call fails or yields null, so
         /// callers can call ToString() and compare with string.Empty without a null check.
         /// </summary>
-        private object GetDeviceProp(string AppPath, object device, string propName)
+        private object GetDeviceProp(string appPath, object device, string propName)
         {
-            object oTemp = null;
+            object value = null;
             try
             {
-                oTemp = DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, deviceClass, propName, null, device, true, false);
+                value = DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, deviceClass, propName, null, device, true, false);
             }
             catch (Exception)
             {
 
             }
 
-            if (oTemp != null)
-                return oTemp;
+            if (value != null)
+                return value;
 
             return string.Empty;
         }
@@ -402,7 +402,7 @@ namespace HPWarrantyChecker.Models
             /// Uses the DeviceDetection library to check for any supported hardware connected to the computer. This library checks for any IXVEVO hardware
             /// that has a method setup for scanning. 
             /// </summary>
-            public void GetAttachedProductsListFromDeviceScan(string AppPath, ref Collection attachedDevices)
+            public void GetAttachedProductsListFromDeviceScan(string appPath, ref Collection attachedDevices)
         {
             if (Common.WarrantyCheckerRegKey == null)
             {
@@ -419,7 +419,7 @@ namespace HPWarrantyChecker.Models
             try
             {
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Attempting to instnatiate DeviceDetection", DebugLog.IndentType.None); }
-                device = InstantiateBasicDetection(AppPath);
+                device = InstantiateBasicDetection(appPath);
                 if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("DeviceDetection successfully instantiated", DebugLog.IndentType.None); }
             }
             catch { }
@@ -430,13 +430,13 @@ namespace HPWarrantyChecker.Models
                 {
                     // Each detection method is switched on, and SystemBios off, before DetectSync,
                     // since these settings have to be in place when the scan runs.
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "SystemBios", false, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "EnumPrinter", true, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "USB", true, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "SNMP", true, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "SLP", true, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "WSD", true, null, true, false);
-                    DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "HTTP", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "SystemBios", false, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "EnumPrinter", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "USB", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "SNMP", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "SLP", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "WSD", true, null, true, false);
+                    DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "HTTP", true, null, true, false);
 
                     // A positive MaxTimeout from the command line overrides the timeout; zero or
                     // less leaves the component's own default. Otherwise the registry flag
@@ -445,7 +445,7 @@ namespace HPWarrantyChecker.Models
                     {
                         if (CommandLineOptions.MaxTimeout > 0)
                         {
-                            DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", CommandLineOptions.MaxTimeout, null, true, false);
+                            DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", CommandLineOptions.MaxTimeout, null, true, false);
                         }
                     }
                     else
@@ -454,43 +454,43 @@ namespace HPWarrantyChecker.Models
                         // outer catch then abandons the whole scan.
                         if (Convert.ToBoolean(Common.WarrantyCheckerRegKey.GetValue("Use5secTimeout", "False")))
                         {
-                            DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", 5, null, true, false);
+                            DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", 5, null, true, false);
                         }
                         else
                         {
-                            DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", 120, null, true, false);
+                            DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "MaximumTimeOut", 120, null, true, false);
                         }
                     }
 
                     if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Running device scan on basic detection dll", DebugLog.IndentType.None); }
-                    object detectDevices = DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, detectionClass, "DetectSync", null, null, true, false);
+                    object detectDevices = DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, "DetectSync", null, null, true, false);
 
-                    int devCount = (int)DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, deviceColClass, "Count", null, detectDevices, true, false);
+                    int devCount = (int)DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, deviceColClass, "Count", null, detectDevices, true, false);
                     if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Devices enumerated: " + devCount.ToString() + ". Entering validation loop for selected devices", DebugLog.IndentType.Indent); }
                     // Process through all the found printers and check serial number and model name to verify
                     for (int i = 1; i <= devCount; i++)
                     {
-                        object detectedDevice = DynamicInvoke.Invoke(AppPath + "\\" + detectionAssembly, deviceColClass, "get_Item", i, detectDevices, true, false);
+                        object detectedDevice = DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, deviceColClass, "get_Item", i, detectDevices, true, false);
 
                         if (DebugLog.IsDebug)
                         {
-                            StringBuilder DebugBuilder = new StringBuilder();
+                            StringBuilder debugBuilder = new StringBuilder();
                             string[] attribList = new string[] { "ModelName", "ModelNumber", "SerialNumber", "IpAddress", "VidPid", "IsDefaultPrinter", "DeviceType", "DetectMethod" };
                             foreach (string attribute in attribList)
                             {
-                                DebugBuilder.Append(attribute + ": " + GetDeviceProp(AppPath, detectedDevice, attribute).ToString());
+                                debugBuilder.Append(attribute + ": " + GetDeviceProp(appPath, detectedDevice, attribute).ToString());
                             }
-                            DebugLog.LogDebugMessage("--->Device " + i.ToString() + ": " + DebugBuilder.ToString(), DebugLog.IndentType.None);
-                            DebugBuilder = null;
+                            DebugLog.LogDebugMessage("--->Device " + i.ToString() + ": " + debugBuilder.ToString(), DebugLog.IndentType.None);
+                            debugBuilder = null;
                         }
 
-                        string serialNumber = GetDeviceProp(AppPath, detectedDevice, "SerialNumber").ToString();
+                        string serialNumber = GetDeviceProp(appPath, detectedDevice, "SerialNumber").ToString();
                         // Devices without a serial number are skipped, since the serial is the
                         // collection key.
                         if (serialNumber != string.Empty)
                         {
-                            string modelNumber = GetDeviceProp(AppPath, detectedDevice, "ModelNumber").ToString();
-                            string modelName = GetDeviceProp(AppPath, detectedDevice, "ModelName").ToString();
+                            string modelNumber = GetDeviceProp(appPath, detectedDevice, "ModelNumber").ToString();
+                            string modelName = GetDeviceProp(appPath, detectedDevice, "ModelName").ToString();
 
                             try
                             {
