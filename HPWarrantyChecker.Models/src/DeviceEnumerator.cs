@@ -288,7 +288,7 @@ namespace HPWarrantyChecker.Models
             if (DebugLog.IsDebug) { DebugLog.LogDebugMessage("Registering HPDeviceDetection3.exe from app path", DebugLog.IndentType.None); }
             // The EXE is registered on every call, before creation is attempted. If creation still
             // fails, null is returned and the scan is skipped.
-            RegisterEXE(appPath + "\\" + "HPDeviceDetection3.exe");
+            RegisterEXE(exeFile);
             try
             {
                 detection = DynamicInvoke.Invoke(appPath + "\\" + detectionAssembly, detectionClass, null, null, null, true, false);
@@ -481,7 +481,6 @@ namespace HPWarrantyChecker.Models
                                 debugBuilder.Append(attribute + ": " + GetDeviceProp(appPath, detectedDevice, attribute).ToString());
                             }
                             DebugLog.LogDebugMessage("--->Device " + i.ToString() + ": " + debugBuilder.ToString(), DebugLog.IndentType.None);
-                            debugBuilder = null;
                         }
 
                         string serialNumber = GetDeviceProp(appPath, detectedDevice, "SerialNumber").ToString();
