@@ -98,7 +98,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             //    'Error while reading configuration file', TraceListener EventLogLogger(after Source) has already been added
             // BY DEFERRING THE STATIC INITIALIZATION TO THIS METHOD, THESE ISSUES ARE AVOIDED.
             // Initialize statics
-            _baseFilename = "DiscoverySettings" + DEFAULT_EXTENSION;
+            _baseFilename = _pathToConfigurationXmlFile + DEFAULT_EXTENSION;
             // Reset so Load works out the full path on first use.
             _filename = null;
 
@@ -290,9 +290,9 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         private bool CopyDefaultFile()
         {
             // The default file comes from the install config folder under the application ID.
-            string OverridenFile = DirectoryFinder.GetStaticAppConfigDirectory(_baseFilename);
+            string defaultFile = DirectoryFinder.GetStaticAppConfigDirectory(_baseFilename);
 
-            if (!File.Exists(OverridenFile))
+            if (!File.Exists(defaultFile))
             {
                 return false;
             }
@@ -300,7 +300,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             try
             {
                 // Copy fails if the target already exists; any failure counts as no default.
-                File.Copy(OverridenFile, _filename);
+                File.Copy(defaultFile, _filename);
             }
             catch
             {
@@ -313,9 +313,9 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         private bool MoveMerlinFile()
         {
             // The older location is the "config" folder beside the per-user data folder.
-            string OverridenFile = DirectoryFinder.GetDynamicConfigDirectoryMerlin(_baseFilename);
+            string merlinFile = DirectoryFinder.GetDynamicConfigDirectoryMerlin(_baseFilename);
 
-            if (!File.Exists(OverridenFile))
+            if (!File.Exists(merlinFile))
             {
                 return false;
             }
@@ -323,7 +323,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             try
             {
                 // The file is moved, not copied, so the migration runs only once.
-                File.Move(OverridenFile, _filename);
+                File.Move(merlinFile, _filename);
             }
             catch
             {
@@ -465,8 +465,8 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             {
                 // A null userId gives the plain name, so per-user and global items never share a
                 // key.
-                string Key = ConfigurationItem.CreateKey(name, userId);
-                return (ConfigurationItem)_propertiesTable[Key];
+                string key = ConfigurationItem.CreateKey(name, userId);
+                return (ConfigurationItem)_propertiesTable[key];
             }
 
         }
@@ -519,10 +519,10 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
 
             lock (_syncRoot)
             {
-                string Key = ConfigurationItem.CreateKey(name, userId);
+                string key = ConfigurationItem.CreateKey(name, userId);
                 // Removing a key that is not there still rewrites the file.
-                if (_propertiesTable.ContainsKey(Key))
-                    _propertiesTable.Remove(Key);
+                if (_propertiesTable.ContainsKey(key))
+                    _propertiesTable.Remove(key);
 
                 Flush();
             }

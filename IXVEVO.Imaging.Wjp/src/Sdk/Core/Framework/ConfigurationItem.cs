@@ -108,8 +108,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
 			}
 
 			// For example, name "Community" and user "bob" give "Community::bob".
-			string Key = itemName + "::" + itemUserId;
-			return Key;
+			return itemName + "::" + itemUserId;
 		}
 
 
