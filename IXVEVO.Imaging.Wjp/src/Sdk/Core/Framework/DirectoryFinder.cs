@@ -548,18 +548,18 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         private static string GetAppBase()
         {
             string appBase;
-            string overridenDirectory = (string)ConfigurationManager.AppSettings["AppBase"];
+            string overriddenDirectory = ConfigurationManager.AppSettings["AppBase"];
 
-            if (!string.IsNullOrEmpty(overridenDirectory))
+            if (!string.IsNullOrEmpty(overriddenDirectory))
             {
                 // The literal "${CWD}" means the current working directory at first use.
-                if (overridenDirectory.Equals("${CWD}"))
+                if (overriddenDirectory.Equals("${CWD}"))
                 {
                     appBase = new DirectoryInfo(Directory.GetCurrentDirectory()).FullName;
                 }
-                else if (Directory.Exists(overridenDirectory))
+                else if (Directory.Exists(overriddenDirectory))
                 {
-                    appBase = new DirectoryInfo(overridenDirectory).FullName;
+                    appBase = new DirectoryInfo(overriddenDirectory).FullName;
                 }
                 else
                 {
