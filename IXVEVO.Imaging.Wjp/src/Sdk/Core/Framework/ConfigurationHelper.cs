@@ -150,7 +150,6 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                 // the error.
                 try
                 {
-                    bool success = true;
                     bool merlinLoaded = false;
                     // Builds the full path in the per-user data folder and creates its parent
                     // folder if needed.
@@ -260,10 +259,9 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
 
                     }
 
-                    // success is never changed above, so this always sets the loaded flag.
-                    _isLoaded = success;
+                    _isLoaded = true;
                     // Rewrites the moved file so stored type names use the current full names.
-                    if (merlinLoaded & success)
+                    if (merlinLoaded)
                     {
                         Flush();
                     }
