@@ -632,14 +632,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
             // A null format is logged as "<null>" instead of failing.
             if (format == null)
             {
-                try
-                {
-                    throw new NullReferenceException();
-                }
-                catch (NullReferenceException)
-                {
-                    format = "<null>";
-                }
+                format = "<null>";
             }
 
             object traceString = format;
@@ -677,15 +670,8 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
         {
             if (traceMessage == null)
             {
-                try
-                {
-                    throw new NullReferenceException();
-                }
-                catch (NullReferenceException)
-                {
-                    // A null message is written as "<null>" instead of failing on ToString.
-                    traceMessage = "<null>";
-                }
+                // A null message is written as "<null>" instead of failing on ToString.
+                traceMessage = "<null>";
             }
 
             // Each line reads "[<level>] [<source>] message". When an exception is given, its
