@@ -139,9 +139,9 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
             {
                 // Names come from ListFiles and are already bare file names, so the setter keeps
                 // them unchanged.
-                FVInfo fvInfo2 = new FVInfo(FileType.FileStore, subDir, f);
+                FVInfo fileFvInfo = new FVInfo(FileType.FileStore, subDir, f);
 
-                File.Delete(fvInfo2.FullFilePath);
+                File.Delete(fileFvInfo.FullFilePath);
             }
 
         }
@@ -152,9 +152,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
 
             // The caller owns the returned stream and must dispose it. While it is open, others
             // may read the file but not write it.
-            FileStream fi = File.Open(fvInfo.FullFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-
-            return fi;
+            return File.Open(fvInfo.FullFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
 
         public void DeleteFile(String filename, String subDir)
